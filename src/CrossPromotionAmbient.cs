@@ -1,10 +1,7 @@
 using Core.Analytics;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Events;
-using UnityEngine.Networking;
 using UnityEngine.UI;
-using UnityEngine.Video;
 using Core.Events;
 using Core.Utils;
 

@@ -7,7 +7,6 @@ using Core.Ads;
 using Kanga.Market;
 using Core.Audio;
 using Core.Debugging;
-using Core.Cloud;
 
 /// <summary>
 /// Full-screen cross-promotion popup. Init runs straight after ShowPopup, before Start, so Start

@@ -5,7 +5,6 @@ using Core.Ads;
 using Core.Debugging;
 using Core.Analytics;
 using Core.Localisation;
-using CrossPromotion;
 using UnityEngine;
 using UnityEngine.UI;
 using Kanga.Market;

@@ -159,8 +159,21 @@ public class ShowTrackHelperButton : BaseBehaviour
 
     #region Public Methods
 
+    /// <summary>
+    /// Asks for the video until it is watched; after that, each press switches the helper.
+    /// </summary>
     public void OnPressedButton()
     {
+        if (LevelManager.Instance.IsVideoForHelperWatched())
+        {
+            bool active = !LevelManager.Instance.IsHelperActive();
+            LevelManager.Instance.ActivateHelper(active);
+            m_toggle.PlayAnimation(active ? ANIM_RACELINESWITCHOFFTOON : ANIM_RACELINESWITCHONTOOFF);
+        }
+        else
+        {
+            AdsManager.Instance.ShowUserRequestedAd(HandleVideoResult, AD_LOCATION);
+        }
     }
 
     #endregion

@@ -130,6 +130,7 @@ public class SkipLevelButton : BaseBehaviour
 
     public void OnPressedButton()
     {
+        AdsManager.Instance.ShowUserRequestedAd(HandleVideoResult, AD_LOCATION);
     }
 
 

@@ -1,5 +1,3 @@
-using BombParty;
-using BombParty.PowerUps;
 using Core.Analytics;
 using System;
 

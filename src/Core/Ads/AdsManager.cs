@@ -5,7 +5,7 @@ using Core.Audio;
 using Core.Debugging;
 using Core.Events;
 using Core.Utils;
-using Evrario.Market;
+using Kanga.Market;
 using UnityEngine;
 
 namespace Core.Ads
@@ -271,6 +271,47 @@ namespace Core.Ads
 
 		public void ShowUserRequestedAd(System.Action<VideoResult> onFinish, string location)
 		{
+			if (!CanShowUserRequestedAd(location))
+			{
+				onFinish(Application.internetReachability == NetworkReachability.NotReachable ? VideoResult.FailedNoInternet : VideoResult.Failed);
+				return;
+			}
+			m_userRequestedVideoCallback = onFinish;
+			m_currentAdRewardLocation = location;
+			m_rewardAdRewarded = false;
+			m_rewardAdClosed = false;
+			OnAdStarted();
+			IronSource.Agent.showRewardedVideo(location);
+		}
+
+		/// <summary>
+		/// Shows a partner interstitial when the cross-promotion rules allow one, else a ready
+		/// IronSource interstitial. onFinish runs when it closes, or at once when none shows.
+		/// </summary>
+		public void ShowInterstitial(System.Action onFinish, string location)
+		{
+			if (!m_adsEnabled || DoesUserHaveFreeAdTime() || (m_canShowIntersitialAtLocation != null && !m_canShowIntersitialAtLocation(location)))
+			{
+				onFinish?.Invoke();
+			}
+			else if (m_canShowCrossPromotionIntersitial() && !m_isCrossPromotionInterstittialCoolingDown())
+			{
+				m_crossPromotionInterstitialActive = true;
+				m_showCrossPromotionIntersitial(() => CrossPromotionFinished(onFinish), location);
+			}
+			else if (IronSource.Agent.isInterstitialReady())
+			{
+				m_interstitialCallback = onFinish;
+				m_currentInterstitialLocation = location;
+				OnAdStarted();
+				IronSource.Agent.showInterstitial(location);
+				m_crossPromotionIntersitialOtherAddShown?.Invoke();
+			}
+			else
+			{
+				onFinish?.Invoke();
+				LoadInterstitial();
+			}
 		}
 
 		private void OnApplicationPause(bool isPaused)
@@ -661,10 +702,28 @@ namespace Core.Ads
 
 		private void RewardedVideoAdRewardedEvent(IronSourcePlacement placement)
 		{
+			Debugger.Log("Rewarded - rewarded event");
+			m_rewardAdRewarded = true;
+			// A reward after the close still counts as watched, and WaitRewardAdSkipped then finds no
+			// callback left to send Skipped to.
+			if (m_rewardAdClosed && m_userRequestedVideoCallback != null)
+			{
+				m_userRequestedVideoCallback(VideoResult.Finished);
+				m_userRequestedVideoCallback = null;
+				m_rewardAdRewarded = false;
+				m_rewardAdClosed = false;
+			}
 		}
 
 		private void RewardedVideoAdShowFailedEvent(IronSourceError error)
 		{
+			Debugger.Log("Rewarded - show fail " + error.getDescription());
+			OnAdFinished();
+			if (m_userRequestedVideoCallback != null)
+			{
+				m_userRequestedVideoCallback(error.getCode() == ERROR_CODE_NO_INTERNET ? VideoResult.FailedNoInternet : VideoResult.Failed);
+				m_userRequestedVideoCallback = null;
+			}
 		}
 
 		private void RewardedVideoAvailabilityChangedEvent(bool available)
