@@ -38,6 +38,8 @@ public abstract class GameTest : IDisposable
             }
         }
         Application.persistentDataPath = m_data;
+        Application.platform = RuntimePlatform.LinuxPlayer;
+        Application.version = "1.0";
         Online(true);
         m_log.Clear();
     }
