@@ -67,7 +67,7 @@ internal static class Program
                 Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
                 return;
         }
-        Type type = typeof(GameBoot).Assembly.GetTypes().First(t => t.Name == words[0]);
+        Type type = typeof(GameBoot).Assembly.GetTypes().FirstOrDefault(t => t.Name == words[0]) ?? throw new TypeLoadException("no type " + words[0]);
         string[] values = words.Skip(2).ToArray();
         object target = UnityEngine.Object.FindObjectOfType(type, true) ?? type.GetProperty("Instance", ANY)?.GetValue(null);
         MethodInfo method = Find(type, words[1], values.Length);
@@ -76,9 +76,9 @@ internal static class Program
             target = component.gameObject;
             method = Find(typeof(GameObject), words[1], values.Length);
         }
-        if (method == null)
+        if (method == null || (!method.IsStatic && target == null))
         {
-            throw new MissingMethodException(words[0] + "." + words[1] + " with " + values.Length + " arguments");
+            throw new MissingMethodException(method == null ? words[0] + "." + words[1] + " with " + values.Length + " arguments" : "no live " + words[0]);
         }
         int next = 0;
         object[] arguments = method.GetParameters().Select(p => typeof(Delegate).IsAssignableFrom(p.ParameterType) ? Callback(p) : Convert(values[next++], p.ParameterType)).ToArray();
