@@ -37,7 +37,7 @@ public class CrossPromotion : BaseBehaviour
     /// </summary>
     public void PlayAd(Action onPlayed, Action onFail, bool loop = false)
     {
-        Hide();
+        StopPlaying();
         m_playing = StartCoroutine(Play(onPlayed, onFail, loop));
     }
 
@@ -80,6 +80,12 @@ public class CrossPromotion : BaseBehaviour
     }
 
     public void Hide()
+    {
+        StopPlaying();
+        Debugger.Log("CrossPromotion hidden");
+    }
+
+    private void StopPlaying()
     {
         if (m_playing != null)
         {

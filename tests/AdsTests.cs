@@ -83,10 +83,19 @@ public class AdsTests : GameTest
         Assert.True(AudioManager.Instance.AudioEnabled);
         Assert.True(Logged("Analytics ad_interstitial_closed location=level_end"));
 
+        ads.LoadInterstitial();
+        Wait(0.2);
+        ads.ShowInterstitial(() => finished++, "level_end");
+        Online(false);
+        Wait(0.2);
+        Assert.Equal(3, finished);
+        Assert.True(AudioManager.Instance.AudioEnabled);
+        Online(true);
+
         ads.OnPurchasedNoAds();
         Wait(0.2);
         ads.ShowInterstitial(() => finished++, "level_end");
-        Assert.Equal(3, finished);
+        Assert.Equal(4, finished);
         Assert.Equal(1, Count("IronSource interstitial playing"));
     }
 

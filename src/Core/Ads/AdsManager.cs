@@ -581,6 +581,8 @@ namespace Core.Ads
 
 		private void InterstitialShowFailEvent(IronSourceError error)
 		{
+			// ShowInterstitial muted the audio before the show that failed.
+			OnAdFinished();
 			if (m_interstitialCallback != null)
 			{
 				m_interstitialCallback();
