@@ -20,6 +20,7 @@ public class GameBoot : BaseBehaviour
         CrossPromotionInterstitialPopup.ConfigureCrossPromotionAds(INTERSTITIAL_LOCATION, BOOT_LOCATION);
         CrossPromotionBanner.ConfigureCrossPromotionBannerAds(BANNER_LOCATION);
         AdsManager.Instance.EnableBannerAds(true);
+        AdsManager.Instance.LoadInterstitial();
         CrossPromotionInterstitialPopup.TryShowBootPromotionInterstitial();
     }
 }

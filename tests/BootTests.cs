@@ -12,6 +12,7 @@ public class BootTests : GameTest
         Assert.NotNull(Find<RateAppManager>());
         Assert.NotNull(Find<GameSettingsManager>());
         Assert.NotNull(Find<CrossPromotionManager>());
+        Assert.True(Find<AdsManager>().IsInterstitialReady());
         Assert.True(Logged("CrossPromotion boot playing PartnerRunner"));
         Find<CrossPromotionInterstitialPopup>().PressedX();
         Wait(0.1);
