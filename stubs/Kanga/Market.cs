@@ -41,6 +41,6 @@ namespace Kanga.Market
         }
 
         /// <summary>For tests only: the player owns the no-ads product.</summary>
-        public void MarkNoAdsOwned() => m_noAdsOwned = true;
+        internal void MarkNoAdsOwned() => m_noAdsOwned = true;
     }
 }
