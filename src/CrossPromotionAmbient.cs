@@ -90,11 +90,13 @@ public class CrossPromotionAmbient : BaseBehaviour
 
         if (!shown)
         {
-            if (m_crossPromotion == null)
+            // Only Initialize sets m_crossPromotion, so a later enable still initialises it.
+            CrossPromotion crossPromotion = m_crossPromotion;
+            if (crossPromotion == null)
             {
-                m_crossPromotion = GetComponent<CrossPromotion>();
+                crossPromotion = GetComponent<CrossPromotion>();
             }
-            m_crossPromotion.Hide();
+            crossPromotion.Hide();
         }
     }
 }

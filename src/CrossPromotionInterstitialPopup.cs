@@ -39,13 +39,13 @@ public class CrossPromotionInterstitialPopup : PopupBase
     {
         base.Start();
 
+        m_prevStateOfBannerAds = MonoSingleton<AdsManager>.Instance.AreBannerAdsEnabled();
         if (m_settingsNotFoundError || !m_crossPromotion.HasVideosToShow())
         {
             Close();
         }
         else
         {
-            m_prevStateOfBannerAds = MonoSingleton<AdsManager>.Instance.AreBannerAdsEnabled();
             MonoSingleton<AdsManager>.Instance.EnableBannerAds(false);
             // Close is the failure callback, so a failed video closes the popup. No played
             // callback is given.
@@ -183,7 +183,7 @@ public class CrossPromotionInterstitialPopup : PopupBase
     {
         Kanga.CrossPromotionLocation settings = MonoSingleton<Kanga.CrossPromotionManager>.Instance.GetLocationSettings(s_interstitialLocation);
 
-        long minsBetweenInterstitials = settings.GetIntParam("coolDown");
+        long minsBetweenInterstitials = settings != null ? settings.GetIntParam("coolDown") : 0;
         // ShowCrossPromotionInterstitial writes this on every show. When nothing was saved it is
         // 0, so the elapsed time is the whole epoch time.
         long minsFromLastShown = Core.Utils.SaveDataManager.GetLong("interstitial_shown_timestamp", 0);

@@ -80,6 +80,7 @@ public class ShowTrackHelperButton : BaseBehaviour
         {
             m_button.interactable = false;
             m_uiAnimator.PlayAnimation(ANIM_RACINGLINESLIDEOUT);
+            m_visible = false;
         }
     }
 
@@ -116,6 +117,7 @@ public class ShowTrackHelperButton : BaseBehaviour
             else
             {
                 m_uiAnimator.PlayAnimation(ANIM_HIDDEN);
+                m_visible = false;
             }
         }
 

@@ -75,6 +75,7 @@ public class SkipLevelButton : BaseBehaviour
         {
             m_button.interactable = false;
             m_uiAnimator.PlayAnimation(topPosition ? ANIM_SLIDEOUT : ANIM_SLIDEOUTB);
+            m_visible = false;
         }
     }
 
@@ -103,6 +104,7 @@ public class SkipLevelButton : BaseBehaviour
         {
             // If any condition fails, the Hidden state is played instead of a slide-in.
             m_uiAnimator.PlayAnimation(ANIM_HIDDEN);
+            m_visible = false;
         }
     }
 
@@ -149,6 +151,7 @@ public class SkipLevelButton : BaseBehaviour
         LevelManager.Instance.WinRace();
         m_button.interactable = false;
         m_uiAnimator.PlayAnimation(ANIM_SLIDEOUT);
+        m_visible = false;
     }
 
     #endregion

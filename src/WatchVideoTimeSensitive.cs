@@ -106,8 +106,16 @@ public class WatchVideoTimeSensitive : BaseBehaviour
                 {
                     AdsManager.Instance.ShowUserRequestedAd(result =>
                     {
-                        // The callback runs for every video result, not only for a finished video.
-                        m_finishedCallback ();
+                        // Only a watched video gives the reward. Any other result ends the chance,
+                        // as the countdown stopped below would have.
+                        if (result == AdsManager.VideoResult.Finished)
+                        {
+                            m_finishedCallback ();
+                        }
+                        else if (m_timerButtonFinishedCallback != null)
+                        {
+                            m_timerButtonFinishedCallback();
+                        }
                     }, m_adLocation);
 
                     // The countdown animation stops once the ad has been requested.

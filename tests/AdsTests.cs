@@ -120,7 +120,7 @@ public class AdsTests : GameTest
         ads.EnableBannerAds(false);
         m_log.Clear();
         Wait(0.2);
-        Assert.Equal(new[] { "IronSource banner shown at TOP", "BannerAdLoadedEvent", "IronSource banner removed" }, m_log);
+        Assert.Equal(new[] { "IronSource banner shown at TOP, size BANNER", "BannerAdLoadedEvent", "IronSource banner removed" }, m_log);
     }
 
     [Fact]

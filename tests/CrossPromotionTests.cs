@@ -2,6 +2,7 @@ using Core.Ads;
 using Core.Events;
 using Core.Utils;
 using Kanga.Market;
+using UnityEngine;
 using Xunit;
 
 public class CrossPromotionTests : GameTest
@@ -38,6 +39,15 @@ public class CrossPromotionTests : GameTest
         panel.gameObject.SetActive(true);
         Wait(6);
         Assert.False(Logged("CrossPromotion settings playing"));
+        Online(true);
+        GameObject ambient = Find<CrossPromotionAmbient>().gameObject;
+        ambient.SetActive(false);
+        ambient.SetActive(true);
+        Wait(0.1);
+        Assert.True(Logged("CrossPromotion settings playing"));
+        Assert.False(Logged("CrossPromotion clip failed"));
+        m_log.Clear();
+        Online(false);
         panel.OnClosePressed();
         Online(true);
         panel.gameObject.SetActive(true);
@@ -110,6 +120,20 @@ public class CrossPromotionTests : GameTest
         Assert.Equal(2, closed);
         Assert.Null(Find<CrossPromotionInterstitialPopup>());
         Assert.Equal(2, Count("Audio sfx on"));
+    }
+
+    [Fact]
+    public void PartnerPopupWithoutLocationSettingsClosesAndLeavesBannersOn()
+    {
+        CrossPromotionInterstitialPopup.ConfigureCrossPromotionAds("nowhere", "boot");
+        AdsManager.Instance.EnableBannerAds(true);
+        Assert.False(CrossPromotionInterstitialPopup.IsCrossPromotionCoolingDown());
+        int closed = 0;
+        CrossPromotionInterstitialPopup.ShowCrossPromotionInterstitial(() => closed++, "level_end");
+        Wait(0.1);
+        Assert.Equal(1, closed);
+        Assert.Null(Find<CrossPromotionInterstitialPopup>());
+        Assert.True(AdsManager.Instance.AreBannerAdsEnabled());
     }
 
     [Fact]

@@ -123,6 +123,15 @@ public class RaceButtonTests : GameTest
         Assert.Equal(1, videoDone);
         Assert.Equal(1, timedOut);
         Assert.Equal(1, Count("IronSource rewarded video playing"));
+
+        // A skipped video gives no reward and ends the chance.
+        button.gameObject.SetActive(false);
+        button.gameObject.SetActive(true);
+        IronSource.Agent.closeNextRewardedVideoEarly(-1);
+        button.OnAddRewardPressed();
+        Wait(10);
+        Assert.Equal(1, videoDone);
+        Assert.Equal(2, timedOut);
     }
 
     [Fact]

@@ -97,7 +97,10 @@ public class RatingTests : GameTest
     {
         RateUsPopUp popup = ShowPopup();
         popup.OnStarPressed(3);
+        popup.OnStarPressed(1);
         Wait(1.4);
+        Assert.False(Logged("Animation m_stars1: FilledIn"));
+        Assert.False(Logged("Animation m_stars2: FilledIn"));
         Assert.False(Logged("Text m_buttonText"));
         Wait(0.2);
         Assert.True(Logged("Text m_buttonText: Send feedback"));

@@ -73,8 +73,10 @@ namespace UI
             KangaObjects.GameSettings gameSettings = Core.Utils.MonoSingleton<Kanga.GameSettingsManager>.Instance.GetGameSettings();
 
             m_rating = number;
-            // Stars up to the rating fill in STAR_DELAY apart, and the rest reset to empty. A
-            // rating of 3 fills star 0 at 0 s, star 1 at 0.1 s and star 2 at 0.2 s.
+            // Fills still pending from an earlier press are stopped first. Stars up to the rating
+            // fill in STAR_DELAY apart, and the rest reset to empty. A rating of 3 fills star 0 at
+            // 0 s, star 1 at 0.1 s and star 2 at 0.2 s.
+            StopAllCoroutines();
             for (int i = 0; i < m_stars.Length; ++i)
             {
                 if (i < m_rating)

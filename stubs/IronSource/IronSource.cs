@@ -13,7 +13,16 @@ public static class IronSourceAdUnits
     public const string BANNER = "banner";
 }
 
-public class IronSourceBannerSize { }
+public class IronSourceBannerSize
+{
+    public static readonly IronSourceBannerSize BANNER = new IronSourceBannerSize("BANNER");
+
+    private readonly string m_description;
+
+    private IronSourceBannerSize(string description) { m_description = description; }
+
+    public override string ToString() => m_description;
+}
 
 public enum IronSourceBannerPosition { TOP, BOTTOM }
 
@@ -63,7 +72,7 @@ public class IronSource
     public bool isInterstitialReady() => IronSourceEvents.s_interstitialReady;
     public void showInterstitial(string placementName) => IronSourceEvents.ShowInterstitial(placementName);
 
-    public void loadBanner(IronSourceBannerSize size, IronSourceBannerPosition position) => IronSourceEvents.LoadBanner(position);
+    public void loadBanner(IronSourceBannerSize size, IronSourceBannerPosition position) => IronSourceEvents.LoadBanner(size.ToString(), position);
     public void destroyBanner() => IronSourceEvents.DestroyBanner();
 
     /// <summary>
@@ -181,7 +190,7 @@ public class IronSourceEvents : MonoBehaviour
         });
     });
 
-    internal static void LoadBanner(IronSourceBannerPosition position) => Later(0, () =>
+    internal static void LoadBanner(string size, IronSourceBannerPosition position) => Later(0, () =>
     {
         if (!Online)
         {
@@ -189,7 +198,7 @@ public class IronSourceEvents : MonoBehaviour
             return;
         }
         s_bannerShown = true;
-        Debug.Log("IronSource banner shown at " + position);
+        Debug.Log("IronSource banner shown at " + position + ", size " + size);
         onBannerAdLoadedEvent?.Invoke();
     });
 

@@ -46,7 +46,7 @@ namespace Core.Ads
 
 		private const int ERROR_CODE_NO_INTERNET = 520;
 
-		private IronSourceBannerSize m_bannerSize;
+		private IronSourceBannerSize m_bannerSize = IronSourceBannerSize.BANNER;
 
 		private IronSourceBannerPosition m_bannerPosition;
 
@@ -84,6 +84,8 @@ namespace Core.Ads
 		/// Starting delay for banner retries; WaitLoadBanner grows it.
 		/// </summary>
 		private float m_adReloadTime = AD_RELOAD_WAIT_TIME;
+
+		private Coroutine m_waitLoadBannerCoroutine;
 
 		private CanShowIntersitialAtLocation m_canShowIntersitialAtLocation;
 
@@ -469,8 +471,11 @@ namespace Core.Ads
 		{
 			m_bannerLoadingOrShowing = false;
 			Debugger.Log("Fail Load Banner");
-			StopCoroutine(WaitLoadBanner());
-			StartCoroutine(WaitLoadBanner());
+			if (m_waitLoadBannerCoroutine != null)
+			{
+				StopCoroutine(m_waitLoadBannerCoroutine);
+			}
+			m_waitLoadBannerCoroutine = StartCoroutine(WaitLoadBanner());
 		}
 
 		private IEnumerator WaitLoadInterstitial()
@@ -508,13 +513,13 @@ namespace Core.Ads
 		{
 			// An active end time is extended. Otherwise the time runs from now. With the field at
 			// 0, adding 60000 at 1000000 ms gives 1060000; adding 60000 again gives 1120000.
-			if (m_freeNoAdsEndTime > 0)
+			if (Date.GetEpochTimeMills() <= m_freeNoAdsEndTime)
 			{
 				m_freeNoAdsEndTime += timeToAdd;
 			}
 			else
 			{
-				m_freeNoAdsEndTime = timeToAdd + m_freeNoAdsEndTime + Date.GetEpochTimeMills();
+				m_freeNoAdsEndTime = timeToAdd + Date.GetEpochTimeMills();
 			}
 			// With free time active, LoadBanner takes its teardown branch and removes any banner.
 			LoadBanner();
