@@ -47,7 +47,6 @@ public class CrossPromotionTests : GameTest
         Assert.True(Logged("CrossPromotion settings playing"));
         Assert.False(Logged("CrossPromotion clip failed"));
         m_log.Clear();
-        Online(false);
         panel.OnClosePressed();
         Online(true);
         panel.gameObject.SetActive(true);

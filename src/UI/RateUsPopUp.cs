@@ -5,6 +5,7 @@ namespace UI
 {
     using Core.Utils;
     using System.Collections;
+    using System.Collections.Generic;
     using UnityEngine;
     using UnityEngine.UI;
 
@@ -34,6 +35,7 @@ namespace UI
         private bool m_rated = false;
 
         private Coroutine m_showButtonsCoroutine;
+        private readonly List<Coroutine> m_starFillCoroutines = new List<Coroutine>();
 
         const string SFX_POPUP_APPEARS = "dialogPopup";
         const string SFX_PRESSED_STAR = "select";
@@ -76,13 +78,14 @@ namespace UI
             // Fills still pending from an earlier press are stopped first. Stars up to the rating
             // fill in STAR_DELAY apart, and the rest reset to empty. A rating of 3 fills star 0 at
             // 0 s, star 1 at 0.1 s and star 2 at 0.2 s.
-            StopAllCoroutines();
+            m_starFillCoroutines.ForEach(StopCoroutine);
+            m_starFillCoroutines.Clear();
             for (int i = 0; i < m_stars.Length; ++i)
             {
                 if (i < m_rating)
                 {
                     m_stars[i].Play(ANIM_EMPTY);                    
-                    StartCoroutine(ShowStarCoroutine(i, i * STAR_DELAY));                    
+                    m_starFillCoroutines.Add(StartCoroutine(ShowStarCoroutine(i, i * STAR_DELAY)));
                 }
                 else
                 {

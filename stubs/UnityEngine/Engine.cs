@@ -174,7 +174,6 @@ namespace UnityEngine
 
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutines(this, c => c.m_routine == routine);
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutines(this, c => c == routine);
-        public void StopAllCoroutines() => Engine.StopCoroutines(this, c => true);
     }
 
     public sealed class Coroutine
