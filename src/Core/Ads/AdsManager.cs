@@ -411,9 +411,9 @@ namespace Core.Ads
 				}
 				// Init gives this delegate a default that returns false, so it is never null here,
 				// even before SetCrossPromotionBannerDelegates is called.
-				bool flag = m_canShowCrossPromotionBanner();
-				Debugger.Log("LoadBanner() m_canShowCrossPromotionBanner: " + flag);
-				if (flag)
+				bool canShowCrossPromotionBanner = m_canShowCrossPromotionBanner();
+				Debugger.Log("LoadBanner() m_canShowCrossPromotionBanner: " + canShowCrossPromotionBanner);
+				if (canShowCrossPromotionBanner)
 				{
 					Debugger.Log("Cross Promo Banner Loading");
 					m_showCrossPromotionBanner(BannerDisplayedSuccess, FailedLoadCrossPromoBanner);
@@ -480,7 +480,7 @@ namespace Core.Ads
 
 		private IEnumerator WaitLoadInterstitial()
 		{
-			yield return new WaitForSeconds(5f);
+			yield return new WaitForSeconds(AD_RELOAD_WAIT_TIME);
 			LoadInterstitial();
 		}
 
@@ -496,7 +496,7 @@ namespace Core.Ads
 
 		private IEnumerator WaitRewardAdSkipped()
 		{
-			yield return new WaitForSeconds(2f);
+			yield return new WaitForSeconds(REWARD_FAILED_WAIT);
 			// The skipped result is sent only if the callback is still pending and the closed flag
 			// is still set after the wait. Anything that clears either in the meantime cancels it.
 			if (m_rewardAdClosed && m_userRequestedVideoCallback != null)
@@ -630,7 +630,7 @@ namespace Core.Ads
 		{
 			Debugger.Log("BannerAdLoadedEvent");
 			m_bannerLoaded = true;
-			m_adReloadTime = 5f;
+			m_adReloadTime = AD_RELOAD_WAIT_TIME;
 			// The banner can finish loading after banner ads were turned off. It is then removed
 			// at once.
 			if (!m_bannerAdsEnabled)
