@@ -154,9 +154,9 @@ public class CrossPromotionInterstitialPopup : PopupBase
             {
                 Kanga.CrossPromotionLocation settings = MonoSingleton<Kanga.CrossPromotionManager>.Instance.GetLocationSettings(s_bootLocation);
 
-                bool canTimeBetween = settings != null && settings.CanShow_BootsBetween();
+                bool canShowBootsBetween = settings != null && settings.CanShow_BootsBetween();
                 s_bootCrossPromoInterstititalRequested = true;
-                if (canTimeBetween)
+                if (canShowBootsBetween)
                 {
                     // ShowCrossPromotionInterstitial reads s_currentLocation, so it must be set
                     // before the call.
@@ -183,16 +183,15 @@ public class CrossPromotionInterstitialPopup : PopupBase
     {
         Kanga.CrossPromotionLocation settings = MonoSingleton<Kanga.CrossPromotionManager>.Instance.GetLocationSettings(s_interstitialLocation);
 
-        long minsBetweenInterstitials = settings != null ? settings.GetIntParam("coolDown") : 0;
+        long millisBetweenInterstitials = settings != null ? settings.GetIntParam("coolDown") : 0;
         // ShowCrossPromotionInterstitial writes this on every show. When nothing was saved it is
         // 0, so the elapsed time is the whole epoch time.
-        long minsFromLastShown = Core.Utils.SaveDataManager.GetLong("interstitial_shown_timestamp", 0);
+        long lastShownTimestamp = Core.Utils.SaveDataManager.GetLong("interstitial_shown_timestamp", 0);
 
-        long timeReqInSecs = minsBetweenInterstitials / 1000;
-        long timeFromLastInSecs = Core.Utils.Date.GetEpochTime() - minsFromLastShown;
+        long timeReqInSecs = millisBetweenInterstitials / 1000;
+        long timeFromLastInSecs = Core.Utils.Date.GetEpochTime() - lastShownTimestamp;
 
-        bool coolingDown = timeFromLastInSecs < timeReqInSecs;
-        return coolingDown;
+        return timeFromLastInSecs < timeReqInSecs;
     }
 
     /// <summary>
@@ -223,6 +222,6 @@ public class CrossPromotionInterstitialPopup : PopupBase
         CrossPromotionInterstitialPopup.ShowPopup<CrossPromotionInterstitialPopup>(PREFAB_NAME).Init(onFinish, s_currentLocation, analitycsLocation);
 
         // Every show, boot included, records the time that IsCrossPromotionCoolingDown reads.
-        Core.Utils.SaveDataManager.SetLong("interstitial_shown_timestamp", Core.Utils.Date.GetEpochTime());;
+        Core.Utils.SaveDataManager.SetLong("interstitial_shown_timestamp", Core.Utils.Date.GetEpochTime());
     }
 }
