@@ -227,8 +227,6 @@ public class RateAppManager : Core.Utils.MonoSingleton<RateAppManager>, MenuObse
     /// </summary>
     public void Notify(object data)
     {
-        bool showPopup = false;
-
         if (data != null)
         {
             ((TriggerGroup)data).triggered = true;
@@ -243,22 +241,14 @@ public class RateAppManager : Core.Utils.MonoSingleton<RateAppManager>, MenuObse
             }
         }
 
-        if (allTriggersDone)
-        {
-            showPopup = true;
-        }
-
         // reset
-        if (showPopup)
+        if (allTriggersDone)
         {
             SendShowRateAppEvent();
 
             for (int i = 0; i < m_triggers.Length; i++)
             {
-                for (int ii = 0; ii < m_triggers.Length; ii++)
-                {
-                    m_triggers[i].triggered = false;
-                }
+                m_triggers[i].triggered = false;
             }
         }
     }
